@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Presentation;
 using System.IO;
+using Picture = DocumentFormat.OpenXml.Presentation.Picture;
 
 namespace OpenXmlExtractor
 {
@@ -104,7 +105,7 @@ namespace OpenXmlExtractor
             using (Stream strm = thedps.First().GetStream())
             {
                 byte[] b = new byte[strm.Length];
-                strm.Read(b, 0, (int)strm.Length);
+                strm.ReadExactly(b, 0, (int)strm.Length);
                 string extension = '.' + mediaRelativePath.Split('.').Last<string>();
                 try
                 {
