@@ -38,7 +38,7 @@ namespace OpenXmlExtractor
             }
 
             var slide = slidePart != null ? slidePart.Slide : null;
-            string vlink = "";
+            string mediaLink = "";
             if (slide != null)
             {
                 var slidesTreeElements = slide.CommonSlideData.ShapeTree.ChildElements;
@@ -63,11 +63,11 @@ namespace OpenXmlExtractor
                     }
                     if(audioFromFile != null)
                     {
-                        vlink = audioFromFile.Link;
+                        mediaLink = audioFromFile.Link;
                     }
                     else if(videoFromFile != null)
                     {
-                        vlink = videoFromFile.Link;
+                        mediaLink = videoFromFile.Link;
                     }
                 }
                 else
@@ -81,14 +81,14 @@ namespace OpenXmlExtractor
                 returningStatus = 2;
                 return returningStatus;
             }
-            if(vlink == "")
+            if(mediaLink == "")
             {
                 returningStatus = 5;
                 return returningStatus;
             }
 
-                var audioPath = slidePart.GetReferenceRelationship(vlink).Uri;
-                mediaRelativePath = audioPath.ToString();
+                var mediaUri = slidePart.GetReferenceRelationship(mediaLink).Uri;
+                mediaRelativePath = mediaUri.ToString();
 
 
                 var dps = doc.DataParts.OfType<MediaDataPart>().Cast<MediaDataPart>();
