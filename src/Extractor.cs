@@ -42,8 +42,8 @@ namespace OpenXmlExtractor
             if (slide != null)
             {
                 var slidesTreeElements = slide.CommonSlideData.ShapeTree.ChildElements;
-                var pics = from picture in slidesTreeElements.OfType<Picture>().Cast<Picture>()
-                            where ((UInt32Value)picture.NonVisualPictureProperties.NonVisualDrawingProperties.Id) == shapeId
+                var pics = from picture in slidesTreeElements.OfType<Picture>()
+                            where picture.NonVisualPictureProperties.NonVisualDrawingProperties.Id == shapeId
                             select picture;
                 if (pics.Count() >= 1)
                 {
@@ -52,10 +52,10 @@ namespace OpenXmlExtractor
                     VideoFromFile videoFromFile = null;
 
                     try {
-                        audioFromFile = pic.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.ChildElements.Single(elem => !((elem as AudioFromFile) == null)) as AudioFromFile;
+                        audioFromFile = pic.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.ChildElements.Single(elem => elem is AudioFromFile) as AudioFromFile;
                     }catch (InvalidOperationException){
                         try {
-                            videoFromFile = pic.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.ChildElements.Single(elem => !((elem as VideoFromFile) == null)) as VideoFromFile;
+                            videoFromFile = pic.NonVisualPictureProperties.ApplicationNonVisualDrawingProperties.ChildElements.Single(elem => elem is VideoFromFile) as VideoFromFile;
                         } catch (InvalidOperationException) {
                             returningStatus = 4;
                             return returningStatus;
@@ -91,7 +91,7 @@ namespace OpenXmlExtractor
                 mediaRelativePath = mediaUri.ToString();
 
 
-                var dps = doc.DataParts.OfType<MediaDataPart>().Cast<MediaDataPart>();
+                var dps = doc.DataParts.OfType<MediaDataPart>();
                 var thedps = from tempDP in dps
                               where tempDP.Uri.ToString() == mediaRelativePath
                               select tempDP;
